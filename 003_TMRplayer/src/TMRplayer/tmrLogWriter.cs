@@ -1,0 +1,20 @@
+using System;
+using System.IO;
+
+namespace TMRplayer
+{
+    public class tmrLogWriter : StreamWriter
+    {
+        public tmrLogWriter(string stream, bool b)
+            : base(stream)
+        {
+        }
+
+        public void WriteLog(String logstr)
+        {
+            String temp = DateTime.Now.ToString("yyyy-MMM-dd HH:mm:ss");
+            this.WriteLine(temp + "," + logstr);
+            this.Flush();
+        }
+    }
+}
