@@ -41,7 +41,8 @@ namespace CreateWebsite
                 ConfigureHandlerMappings(serverManager);
 
                 Console.WriteLine("Configure Application...");
-
+                CreateWebIIS7(serverManager, web_two);
+                ConfigureAddApplication(serverManager, web_two);
 
                 Console.WriteLine("Configure ASP settings...");
                 ConfigureAspSettings(serverManager);
