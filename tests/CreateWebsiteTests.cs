@@ -48,7 +48,7 @@ namespace TMR.Tests
             Assert.Equal(web, attribute(application.Element("virtualDirectory"), "physicalPath"));
             XElement pool = xml.Descendants("applicationPools").Single().Elements("add").Single(e => attribute(e, "name") == "TMRPool");
             Assert.Equal("Classic", attribute(pool, "managedPipelineMode"));
-            Assert.Equal("LocalSystem", attribute(pool.Element("processModel"), "identityType"));
+            Assert.Equal("ApplicationPoolIdentity", attribute(pool.Element("processModel"), "identityType"));
             Assert.Equal("true", attribute(webServer.Element("asp"), "enableParentPaths"));
             Assert.Single(webServer.Descendants("isapiCgiRestriction").Elements("add"), e => attribute(e, "path").EndsWith(@"\res\applet\TMservercom.dll"));
             Assert.Single(webServer.Descendants("fileExtensions").Elements("add"), e => attribute(e, "fileExtension") == ".dll" && attribute(e, "allowed") == "true");

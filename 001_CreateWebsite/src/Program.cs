@@ -26,11 +26,11 @@ namespace CreateWebsite
 
             /* Configure HTTP IIS Enable global ASP pages */
 
-            string tmr_iis_directory = @"C:\\inetpub\\wwwroot\\TMR";
+            string tmr_iis_directory = @"C:\inetpub\wwwroot\TMR";
             Console.WriteLine("IIS Directory {0}", tmr_iis_directory);
             string root_registry = @"HKEY_LOCAL_MACHINE\SOFTWARE\ALVOVEL\TMR";
 
-            string web_two = (string)Registry.GetValue(root_registry, "WebDirectory", tmr_iis_directory);
+            string web_two = (string)Registry.GetValue(root_registry, "WebDirectory", tmr_iis_directory) ?? tmr_iis_directory;
 
 
             using (ServerManager serverManager = new ServerManager())
@@ -397,7 +397,7 @@ namespace CreateWebsite
                     serverManager.ApplicationPools.Add("TMRPool");
                     serverManager.ApplicationPools["TMRPool"].ManagedPipelineMode = ManagedPipelineMode.Classic;
                     serverManager.ApplicationPools["TMRPool"].Enable32BitAppOnWin64 = true;
-                    serverManager.ApplicationPools["TMRPool"].ProcessModel.IdentityType = ProcessModelIdentityType.LocalSystem;
+                    serverManager.ApplicationPools["TMRPool"].ProcessModel.IdentityType = ProcessModelIdentityType.ApplicationPoolIdentity;
                     serverManager.ApplicationPools["TMRPool"].ProcessModel.UserName = "Anonymous";
                     serverManager.CommitChanges();
                 }
@@ -426,12 +426,14 @@ namespace CreateWebsite
         {
             Console.WriteLine("\t{0}     Add {1}:Write", folder_to_change, "IIS_IUSRS");
             const Char quote = '\u0022';        // Unicode for "
-            Process p = new Process();
-            p.EnableRaisingEvents = false;
-            p.StartInfo.FileName = "icacls";
-            p.StartInfo.Arguments = $"{quote}{folder_to_change}{quote} /grant:r {quote}IIS_IUSRS{quote}:(OI)(CI)RXW /T";
-            p.Start();
-            p.WaitForExit();
+            using (Process p = new Process())
+            {
+                p.EnableRaisingEvents = false;
+                p.StartInfo.FileName = "icacls";
+                p.StartInfo.Arguments = $"{quote}{folder_to_change}{quote} /grant:r {quote}IIS_IUSRS{quote}:(OI)(CI)RXW /T";
+                p.Start();
+                p.WaitForExit();
+            }
         }
 
         // Older Style

@@ -9,7 +9,7 @@ namespace Microsoft.Web.Administration
 
     public enum ManagedPipelineMode { Classic }
 
-    public enum ProcessModelIdentityType { LocalSystem }
+    public enum ProcessModelIdentityType { ApplicationPoolIdentity }
 
     public class ServerManager : IDisposable
     {
