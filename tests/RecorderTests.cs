@@ -81,7 +81,7 @@ namespace TMR.Tests
         }
 
         [Fact]
-        public void DatActionsKeepTheUrlOfAGetAndThePartBeforeTheQueryOfAPost()
+        public void DatActionsKeepTheUrlOfAGetOrAnotherMethodAndThePartBeforeTheQueryOfAPost()
         {
             MemoryStream stream = new MemoryStream();
             tmrStreamWriter writer = new tmrStreamWriter(stream);
@@ -89,9 +89,11 @@ namespace TMR.Tests
             writer.WriteDatAction("Login", "GET http://host/a?x=1,2", "host-0", "5", "30", "10");
             writer.WriteDatAction("Login", "POST http://host/login?user=tmr", "host-1", "5", "30", "10");
             writer.WriteDatAction("Login", "GET javascript:void(0)", "host-2", "5", "30", "10");
+            writer.WriteDatAction("Login", "PUT http://host/item", "host-3", "5", "30", "10");
 
             Assert.Equal("ACTION,host-0,host-0,http://host/a?x=1%2C2,5,30,10,0" + Environment.NewLine
-                + "ACTION,host-1,host-1,http://host/login,5,30,10,0" + Environment.NewLine, Encoding.UTF8.GetString(stream.ToArray()));
+                + "ACTION,host-1,host-1,http://host/login,5,30,10,0" + Environment.NewLine
+                + "ACTION,host-3,host-3,http://host/item,5,30,10,0" + Environment.NewLine, Encoding.UTF8.GetString(stream.ToArray()));
         }
 
         [Fact]

@@ -229,7 +229,8 @@ namespace TMRrecorder
 
         /// <summary>
         /// Writes an unencoded comma-separated entry, regardless of bEncode. The URL part keeps
-        /// only the text after "GET ", or for POST the text up to the first space or '?'.
+        /// only the text after "GET ", or for POST the text up to the first space or '?', or for
+        /// another method the text after the method.
         /// </summary>
         public void WriteDatAction(String strTraceName, string strAction, String strTag, String strThreshold, String strDuration, String strWait)
         {
@@ -265,9 +266,11 @@ namespace TMRrecorder
                         tmpStr = tmpStr2.Substring(0, index);
                     }
                 }
+                else
+                {
+                    tmpStr = strAction.Substring(strAction.IndexOf(' ') + 1);
+                }
 
-                // If the action starts with neither "GET " nor "POST ", tmpStr is still null at
-                // this point.
                 if (tmpStr.Contains(","))
                 {
                     tmpStr = tmpStr.Replace(",", "%2C");
