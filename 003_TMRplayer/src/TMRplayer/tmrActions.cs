@@ -52,8 +52,11 @@ namespace TMRplayer
                 tokens2  = str_temp1.Split(delimiter2);
                 this.str_Scriptname = tokens2[0];
                 this.str_Scriptname = this.str_Scriptname.Substring(1, this.str_Scriptname.Length - 1);
-                this.str_TransactionName = tokens2[1];
-                this.str_TransactionName = this.str_TransactionName.Remove(this.str_TransactionName.Length - 1);
+                if (tokens2.Length > 1)
+                {
+                    this.str_TransactionName = tokens2[1];
+                    this.str_TransactionName = this.str_TransactionName.Remove(this.str_TransactionName.Length - 1);
+                }
             }
             else if (getTokens.Length == 4)
             {

@@ -98,6 +98,7 @@ namespace TMRplayer
 
             if (o == null)
             {
+                key.Close();
                 Console.WriteLine("unable to find installation directory");
                 return null;
             }
@@ -109,6 +110,7 @@ namespace TMRplayer
                 strOutfolder = o.ToString() + "\\" + "tmp\\" + scriptname + ".csv";
 
 
+            key.Close();
             return strOutfolder;
         }
 
@@ -132,6 +134,7 @@ namespace TMRplayer
 
             if (o == null)
             {
+                key.Close();
                 Console.WriteLine("unable to find installation directory");
                 return null;
             }
@@ -144,6 +147,7 @@ namespace TMRplayer
                 strOutfolder = o.ToString() + "\\" + "tmp\\" + scriptname + currentTime + ".csv";
 
 
+            key.Close();
             return strOutfolder;
         }
 
@@ -166,6 +170,7 @@ namespace TMRplayer
 
             if (o == null)
             {
+                key.Close();
                 Console.WriteLine("unable to find installation directory");
                 return null;
             }
@@ -186,6 +191,7 @@ namespace TMRplayer
                 strlogName = o.ToString() + "\\log\\" + "TMRPlayerB_LOG_" + scriptname + "_" + currentTime + ".txt";
 
 
+            key.Close();
             return strlogName;
         }
         public string getJavaImage()
