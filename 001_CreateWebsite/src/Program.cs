@@ -17,8 +17,7 @@ namespace CreateWebsite
         {
 
             VersionInfo version = new VersionInfo();
-            int iis_version = 0;
-            iis_version = version.getIISversion();
+            int iis_version = version.getIISversion();
             if (iis_version < 7)
             {
                 Console.WriteLine("ConfigureWebsite, Copyright (c) 2012\r\n");
@@ -30,7 +29,7 @@ namespace CreateWebsite
             Console.WriteLine("IIS Directory {0}", tmr_iis_directory);
             string root_registry = @"HKEY_LOCAL_MACHINE\SOFTWARE\ALVOVEL\TMR";
 
-            string web_two = (string)Registry.GetValue(root_registry, "WebDirectory", tmr_iis_directory) ?? tmr_iis_directory;
+            string web_directory = (string)Registry.GetValue(root_registry, "WebDirectory", tmr_iis_directory) ?? tmr_iis_directory;
 
 
             using (ServerManager serverManager = new ServerManager())
@@ -41,8 +40,8 @@ namespace CreateWebsite
                 ConfigureHandlerMappings(serverManager);
 
                 Console.WriteLine("Configure Application...");
-                CreateWebIIS7(serverManager, web_two);
-                ConfigureAddApplication(serverManager, web_two);
+                CreateWebIIS7(serverManager, web_directory);
+                ConfigureAddApplication(serverManager, web_directory);
 
                 Console.WriteLine("Configure ASP settings...");
                 ConfigureAspSettings(serverManager);
@@ -51,7 +50,7 @@ namespace CreateWebsite
                 /* Set ISAPI/CGI Restrictions */
 
                 Console.WriteLine("Configure CGI/ISAPI Restrictions...");
-                ConfigureCgiIsaspiRestrictions(serverManager, "TMservercom.dll", web_two + @"\res\applet\TMservercom.dll", "TMServercom TMR Object");
+                ConfigureCgiIsapiRestrictions(serverManager, "TMservercom.dll", web_directory + @"\res\applet\TMservercom.dll", "TMServercom TMR Object");
 
 
 
@@ -67,12 +66,12 @@ namespace CreateWebsite
                 /* Other web directory folders for data write permissions */
 
                 Console.WriteLine("Configure Folder Permissions...");
-                SetPermissionsTMRWeb(web_two);
-                SetPermissionsTMRWeb(web_two + @"\res\report");
-                SetPermissionsTMRWeb(web_two + @"\res\data");
-                SetPermissionsTMRWeb(web_two + @"\res\scripts");
-                SetPermissionsTMRWeb(web_two + @"\res\settings");
-                SetPermissionsTMRWeb(web_two + @"\res\recorder");
+                SetPermissionsTMRWeb(web_directory);
+                SetPermissionsTMRWeb(web_directory + @"\res\report");
+                SetPermissionsTMRWeb(web_directory + @"\res\data");
+                SetPermissionsTMRWeb(web_directory + @"\res\scripts");
+                SetPermissionsTMRWeb(web_directory + @"\res\settings");
+                SetPermissionsTMRWeb(web_directory + @"\res\recorder");
 
 
                 /* Start TMR website in IIS */
@@ -191,12 +190,12 @@ namespace CreateWebsite
                     Console.WriteLine(@"ConfigurationElement: {0}", element["Name"]);
                     Console.WriteLine(@"ConfigurationElement: {0}", element["requireAccess"]);
 
-                    if (((object)element["Name"]).Equals(@"ASPClassic"))
+                    if (element["Name"].Equals(@"ASPClassic"))
                     {
                         element["requireAccess"] = @"Execute";
                         updated = true;
                     }
-                    else if (((object)element["Name"]).Equals(@"ISAPI-dll"))
+                    else if (element["Name"].Equals(@"ISAPI-dll"))
                     {
                         element["requireAccess"] = @"Execute";
                         updated = true;
@@ -253,13 +252,13 @@ namespace CreateWebsite
             try
             {
                 Configuration config = serverManager.GetApplicationHostConfiguration();
-                ConfigurationSection cgiRestrictions = config.GetSection("system.webServer/security/requestFiltering");
-                ConfigurationElementCollection isapiRestrictionsCollection = cgiRestrictions.GetCollection("fileExtensions");
+                ConfigurationSection requestFilteringSection = config.GetSection("system.webServer/security/requestFiltering");
+                ConfigurationElementCollection fileExtensionsCollection = requestFilteringSection.GetCollection("fileExtensions");
 
 
-                foreach (ConfigurationElement element in isapiRestrictionsCollection)
+                foreach (ConfigurationElement element in fileExtensionsCollection)
                 {
-                    string str = ((object)element["fileExtension"]).ToString();
+                    string str = element["fileExtension"].ToString();
                     str = str.ToLower();
 
                     if (str.Contains("dll"))
@@ -274,11 +273,11 @@ namespace CreateWebsite
                 {
                     Console.WriteLine("\t{0}......Add", ".dll");
 
-                    ConfigurationElement addItem = isapiRestrictionsCollection.CreateElement("add");
+                    ConfigurationElement addItem = fileExtensionsCollection.CreateElement("add");
                     addItem["fileExtension"] = @".dll";
                     addItem["allowed"] = true;
 
-                    isapiRestrictionsCollection.Add(addItem);
+                    fileExtensionsCollection.Add(addItem);
                     serverManager.CommitChanges();
                 }
                 else
@@ -296,7 +295,7 @@ namespace CreateWebsite
         }
 
 
-        static void ConfigureCgiIsaspiRestrictions(ServerManager serverManager, string dllname, string dllpath, string dlldescription)
+        static void ConfigureCgiIsapiRestrictions(ServerManager serverManager, string dllname, string dllpath, string dlldescription)
         {
             bool	dll_found = false;
 
@@ -306,7 +305,7 @@ namespace CreateWebsite
 
             foreach (ConfigurationElement element in isapiRestrictionsCollection)
             {
-                string str = ((object)element["path"]).ToString();
+                string str = element["path"].ToString();
                 str = str.ToLower();
 
                 if (str.Contains(dllname.ToLower()))
@@ -481,15 +480,15 @@ namespace CreateWebsite
             int newAppPoolIdentityType = 3;
             string strDomainName = @"Anonymous";
 
-            DirectoryEntry appPools;
-            DirectoryEntry dirEntries = new DirectoryEntry(strAppPoolsPath);
-            appPools = dirEntries.Children.Find(strNewAppPoolName, @"IIsApplicationPool");
-            appPools.InvokeSet(@"AppPoolIdentityType", new object[] { newAppPoolIdentityType });
-            appPools.InvokeSet(@"Anonymous", new object[] { strDomainName });
+            DirectoryEntry appPool;
+            DirectoryEntry appPools = new DirectoryEntry(strAppPoolsPath);
+            appPool = appPools.Children.Find(strNewAppPoolName, @"IIsApplicationPool");
+            appPool.InvokeSet(@"AppPoolIdentityType", new object[] { newAppPoolIdentityType });
+            appPool.InvokeSet(@"Anonymous", new object[] { strDomainName });
 
             // Update the AppPool with the new entries.
-            appPools.Invoke(@"SetInfo", null);
-            appPools.CommitChanges();
+            appPool.Invoke(@"SetInfo", null);
+            appPool.CommitChanges();
 
 
         }
