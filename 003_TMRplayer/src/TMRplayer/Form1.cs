@@ -58,7 +58,7 @@ namespace TMRplayer
         {
             try
             {
-                string licenseFilename = new trmRegistry().getInstallDirectory() + "\\TMR-SERVER.txt";
+                string licenseFilename = new tmrRegistry().getInstallDirectory() + "\\TMR-SERVER.txt";
                 using (tmrLicenseStreamReader licenseReader = new tmrLicenseStreamReader(licenseFilename, logWriter))
                 {
                     if (!licenseReader.valid_license)

@@ -90,7 +90,7 @@ namespace TMRplayer
 
             filename = args[0];
             outputFilename = args[1];
-            trmRegistry reg = new trmRegistry();
+            tmrRegistry reg = new tmrRegistry();
             outputFilename = reg.getOutputName(outputFilename);
             String TempLogName = reg.getLogName(args[1], verbose);
 

@@ -37,9 +37,8 @@ namespace TMRplayer
         /// <returns> Status </returns>
         public int parse(string instr)
         {
-            string[] getTokens = new string[6];
             char[] delimiter = new char[] { ' ' };
-            getTokens = instr.Split(delimiter);
+            string[] getTokens = instr.Split(delimiter);
 
             this.str_Tag = getTokens[0];
             if (getTokens.Length == 2)
@@ -47,9 +46,8 @@ namespace TMRplayer
                 this.str_Tag = getTokens[0];
  
                 string str_temp1 = getTokens[1];
-                string[] tokens2 = new string[3];
                 char[] delimiter2 = new char[] { ',' };
-                tokens2  = str_temp1.Split(delimiter2);
+                string[] tokens2 = str_temp1.Split(delimiter2);
                 this.str_Scriptname = tokens2[0];
                 this.str_Scriptname = this.str_Scriptname.Substring(1, this.str_Scriptname.Length - 1);
                 if (tokens2.Length > 1)
@@ -61,9 +59,8 @@ namespace TMRplayer
             else if (getTokens.Length == 4)
             {
                 string str_temp1 = getTokens[1];
-                string[] tokens2 = new string[4];
                 char[] delimiter2 = new char[] { ',' };
-                tokens2 = str_temp1.Split(delimiter2);
+                string[] tokens2 = str_temp1.Split(delimiter2);
                 this.str_Scriptname = tokens2[0];
                 this.str_submetric_name = tokens2[1];
                 this.str_submetric_name = this.str_submetric_name.Remove(this.str_submetric_name.Length - 1);
@@ -77,9 +74,8 @@ namespace TMRplayer
             else if (getTokens.Length == 5)
             {
                 string str_temp1 = getTokens[1];
-                string[] tokens2 = new string[4];
                 char[] delimiter2 = new char[] { ',' };
-                tokens2 = str_temp1.Split(delimiter2);
+                string[] tokens2 = str_temp1.Split(delimiter2);
                 this.str_Scriptname = tokens2[0];
                 this.str_submetric_name = tokens2[1];
                 this.str_submetric_name = this.str_submetric_name.Remove(this.str_submetric_name.Length - 1);
@@ -92,9 +88,8 @@ namespace TMRplayer
             else if (getTokens.Length > 5)
             {
                 string str_temp1 = getTokens[1];
-                string[] tokens2 = new string[4];
                 char[] delimiter2 = new char[] { ',' };
-                tokens2 = str_temp1.Split(delimiter2);
+                string[] tokens2 = str_temp1.Split(delimiter2);
                 this.str_Scriptname = tokens2[0];
                 this.str_submetric_name = tokens2[1];
                 this.str_submetric_name = this.str_submetric_name.Remove(this.str_submetric_name.Length - 1);

@@ -5,8 +5,8 @@ namespace TMRplayer
 {
     public class tmrLogWriter : StreamWriter
     {
-        public tmrLogWriter(string stream, bool b)
-            : base(stream)
+        public tmrLogWriter(string path, bool b)
+            : base(path)
         {
         }
 

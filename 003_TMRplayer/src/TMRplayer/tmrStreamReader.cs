@@ -24,8 +24,8 @@ namespace TMRplayer
             this.bEncode = true;
         }
 
-        public tmrStreamReader(string stream):
-            base(stream)
+        public tmrStreamReader(string path):
+            base(path)
         {
             this.bEncode = true;
             this.valid_license = false;
@@ -165,10 +165,6 @@ namespace TMRplayer
 
         public string DecodeByte(byte[] in_bytes)
         {
-            string decode_line = "";
-
-
-
             System.Text.ASCIIEncoding ae = new System.Text.ASCIIEncoding();
 
             for (int i = 0; i < in_bytes.Length; i++)
@@ -177,18 +173,12 @@ namespace TMRplayer
                 in_bytes[i] -= ROT;
             }
 
-            decode_line = ae.GetString(in_bytes);
-
-            return decode_line;
+            return ae.GetString(in_bytes);
         }
 
 
         public string Decode(string encoded_line)
         {
-
-            string decode_line = "";
-
-
 
             System.Text.ASCIIEncoding ae = new System.Text.ASCIIEncoding();
 
@@ -206,12 +196,7 @@ namespace TMRplayer
             }
 
 
-            decode_line = ae.GetString(in_bytes);
-
-
-            in_bytes = null;
-
-            return decode_line;
+            return ae.GetString(in_bytes);
 
         }
     }

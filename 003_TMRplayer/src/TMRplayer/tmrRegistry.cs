@@ -6,7 +6,7 @@ using System.Windows.Forms.Design;
 
 namespace TMRplayer
 {
-    class trmRegistry
+    class tmrRegistry
     {
 
         private string getLicenseName()
@@ -203,22 +203,22 @@ namespace TMRplayer
             if (str != null)
                 return str;
 
-            string temp = "CDEFGHIJKLMNOPQRSTUVWXYZAB";
-            char[] temp_arr = temp.ToCharArray(0, temp.Length);
-            for (int i = 0; i < temp_arr.Length; i++)
+            string drive_letters = "CDEFGHIJKLMNOPQRSTUVWXYZAB";
+            char[] drive_letter_arr = drive_letters.ToCharArray(0, drive_letters.Length);
+            for (int i = 0; i < drive_letter_arr.Length; i++)
             {
 
-                if (System.IO.File.Exists(temp_arr[i] + ":\\\\Program Files\\java\\jre7\\bin\\java.exe"))
-                    return temp_arr[i] + ":\\\\Program Files\\java\\jre7\\bin\\java.exe";
+                if (System.IO.File.Exists(drive_letter_arr[i] + ":\\\\Program Files\\java\\jre7\\bin\\java.exe"))
+                    return drive_letter_arr[i] + ":\\\\Program Files\\java\\jre7\\bin\\java.exe";
 
 
-                if (System.IO.File.Exists(temp_arr[i] + ":\\\\Program Files\\java\\jre6\\bin\\java.exe"))
-                    return temp_arr[i] + ":\\\\Program Files\\java\\jre6\\bin\\java.exe";
+                if (System.IO.File.Exists(drive_letter_arr[i] + ":\\\\Program Files\\java\\jre6\\bin\\java.exe"))
+                    return drive_letter_arr[i] + ":\\\\Program Files\\java\\jre6\\bin\\java.exe";
 
-                if (System.IO.File.Exists(temp_arr[i] + ":\\\\Program Files (x86)\\java\\jre7\\bin\\java.exe"))
-                    return temp_arr[i] + ":\\\\Program Files (x86)\\java\\jre7\\bin\\java.exe";
-                if (System.IO.File.Exists(temp_arr[i] + ":\\\\Program Files (x86)\\java\\jre6\\bin\\java.exe"))
-                    return temp_arr[i] + ":\\\\Program Files (x86)\\java\\jre6\\bin\\java.exe";
+                if (System.IO.File.Exists(drive_letter_arr[i] + ":\\\\Program Files (x86)\\java\\jre7\\bin\\java.exe"))
+                    return drive_letter_arr[i] + ":\\\\Program Files (x86)\\java\\jre7\\bin\\java.exe";
+                if (System.IO.File.Exists(drive_letter_arr[i] + ":\\\\Program Files (x86)\\java\\jre6\\bin\\java.exe"))
+                    return drive_letter_arr[i] + ":\\\\Program Files (x86)\\java\\jre6\\bin\\java.exe";
 
             }
 
