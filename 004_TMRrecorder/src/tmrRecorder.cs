@@ -26,7 +26,7 @@ namespace TMRrecorder
                 try
                 {
                     tmrRegistry myRegistry = new tmrRegistry();
-                    full_filename = myRegistry.getWebllDirectory() + @"\res\recorder\recorder.txt";
+                    full_filename = myRegistry.getWebDirectory() + @"\res\recorder\recorder.txt";
                     tmrStreamReader myReader = new tmrStreamReader(full_filename);
                     if (!myReader.valid)
                     {

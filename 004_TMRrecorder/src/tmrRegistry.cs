@@ -35,7 +35,7 @@ namespace TMRrecorder
             return directory;
         }
 
-        public string getWebllDirectory()
+        public string getWebDirectory()
         {
             string directory = null;
             RegistryKey rk = Registry.LocalMachine;

@@ -29,8 +29,8 @@ namespace TMRrecorder
         /// Unlike the Stream constructor, this path-based constructor parses the first line
         /// immediately.
         /// </summary>
-        public tmrStreamReader(String stream)
-            : base(stream)
+        public tmrStreamReader(String path)
+            : base(path)
         {
             tmrRead();
             

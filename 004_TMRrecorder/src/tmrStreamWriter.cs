@@ -53,8 +53,7 @@ namespace TMRrecorder
 		public byte[] EncodeByte(string in_str)
 		{
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] tmpBytes;
-            tmpBytes=encoding.GetBytes(in_str);
+            byte[] tmpBytes = encoding.GetBytes(in_str);
             
             for (int i = 0; i < tmpBytes.Length; i++)
             {
@@ -75,8 +74,7 @@ namespace TMRrecorder
             if (bEncode)
             {
                 ASCIIEncoding encoding = new ASCIIEncoding();
-                byte[] tmpBytes;
-                tmpBytes=encoding.GetBytes(in_str);
+                byte[] tmpBytes = encoding.GetBytes(in_str);
                 string strTmp = "";
                 
                 for (int i = 0; i < tmpBytes.Length; i++)
@@ -101,7 +99,6 @@ namespace TMRrecorder
         /// </summary>
         public string Decode(byte[] in_bytes)
         {
-            String strTmp = "";
             ASCIIEncoding encoding = new ASCIIEncoding();
 
             for (int i = 0; i < in_bytes.Length; i++)
@@ -109,19 +106,15 @@ namespace TMRrecorder
                 in_bytes[i] -= ROT;
             }
 
-            strTmp = encoding.GetString(in_bytes);
-
-            return strTmp;
+            return encoding.GetString(in_bytes);
         }
 
         public string EncodeWithROT(string in_str)
         {
-            String strTmp = "";
             byte space = Convert.ToByte(' ');
             byte tilde = Convert.ToByte('~');
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] tmpBytes;
-            tmpBytes=encoding.GetBytes(in_str);
+            byte[] tmpBytes = encoding.GetBytes(in_str);
             
             for (int i = 0; i < tmpBytes.Length; i++)
             {
@@ -138,19 +131,15 @@ namespace TMRrecorder
                 }
             }
 
-            strTmp = encoding.GetString(tmpBytes);
-
-            return strTmp;
+            return encoding.GetString(tmpBytes);
         }
 
         public string DecodeWithROT(string in_str)
         {
-            String strTmp = "";
             byte space = Convert.ToByte(' ');
             byte tilde = Convert.ToByte('~');
             ASCIIEncoding encoding = new ASCIIEncoding();
-            byte[] tmpBytes;
-            tmpBytes = encoding.GetBytes(in_str);
+            byte[] tmpBytes = encoding.GetBytes(in_str);
             
             for (int i = 0; i < tmpBytes.Length; i++)
             {
@@ -167,9 +156,7 @@ namespace TMRrecorder
                 }
             }
 
-            strTmp = encoding.GetString(tmpBytes);
-
-            return strTmp;
+            return encoding.GetString(tmpBytes);
         }
 
         /// <summary>
